@@ -1,7 +1,6 @@
 using System;
 using System.Xml.Serialization;
 using System.Collections;
-using DataConversions;
 using PrimeWorks.CommonData;
 
 namespace Valmebex.WINSFormat

@@ -410,7 +410,7 @@ namespace Valmebex.WINSFormat
                 // Every other channel type keeps its own units.
                 objWinsFile.FromLoggingFunction(objLoggingFunction, objExportInfo.StartTime, objExportInfo.FinishTime, -1, (objLoggingFunction.Type == LoggingFunctionEnum.Flow) ? m_objSCX6Settings.FlowUnits : objLoggingFunction.DataUnits);
 
-                WINSFileChannel objChannel = objWinsFile.Channels[0];
+                ChannelData objChannel = (ChannelData)objWinsFile.Channels[0];
 
                 objWinsFile.Title = resourceManager.GetString("srWaterIndustryStandardFile");
 

@@ -15,8 +15,6 @@ using Valmebex.SLI;
 
 namespace Valmebex.WINSFormat
 {
-	public delegate void GetSiteID(ref string newString, LoggingFunction oldString);
-
 	/// <summary>
 	/// Exports logged data into SLI files.
 	/// </summary>

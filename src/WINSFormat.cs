@@ -23,6 +23,7 @@ namespace Valmebex.WINSFormat
     [Flags]
     public enum WINSFileDataFlags : int
     {
+        None = 0x0000,
         Title = 0x0001,
         Site = 0x0002,
         Notes = 0x0004,
