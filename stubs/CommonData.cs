@@ -58,7 +58,7 @@ namespace PrimeWorks.CommonData
         Monthly,
         Process = Current,
         Average = Daily,
-        rtInstantaneous,
+        rtInstantaneous = 3,
         rtPower,
         rtMaximum,
         rtMinimum,
