@@ -22,6 +22,7 @@ namespace Valmebex.WINSFormat.Tests
         protected readonly string Folder = Path.Combine(Path.GetTempPath(), "wins-" + Guid.NewGuid().ToString("N"));
         private readonly string m_strOldDirectory = Environment.CurrentDirectory;
         private readonly CultureInfo m_objOldCulture = Thread.CurrentThread.CurrentCulture;
+        private Exception m_objShownError;
 
         /// <summary>
         /// In the UK culture that the host runs in.
@@ -38,6 +39,8 @@ namespace Valmebex.WINSFormat.Tests
             Thread.CurrentThread.CurrentCulture = m_objOldCulture;
             Environment.CurrentDirectory = m_strOldDirectory;
             Directory.Delete(Folder, true);
+            if (m_objShownError != null)
+                throw new Exception("A form's action failed", m_objShownError);
         }
 
         /// <summary>
@@ -93,9 +96,10 @@ namespace Valmebex.WINSFormat.Tests
         }
 
         /// <summary>
-        /// Runs objAction on the first form of type T that opens, as a modal dialog runs.
+        /// Runs objAction on the first form of type T that opens, as a modal dialog runs; a failure
+        /// closes the form and fails the test.
         /// </summary>
-        protected static void WhenShown<T>(Action<T> objAction) where T : Form
+        protected void WhenShown<T>(Action<T> objAction) where T : Form
         {
             System.Windows.Forms.Timer objTimer = new System.Windows.Forms.Timer();
             objTimer.Interval = 50;
@@ -106,7 +110,15 @@ namespace Valmebex.WINSFormat.Tests
                     if (objForm is T && objForm.Visible)
                     {
                         objTimer.Stop();
-                        objAction((T)objForm);
+                        try
+                        {
+                            objAction((T)objForm);
+                        }
+                        catch (Exception ex)
+                        {
+                            m_objShownError = ex;
+                            objForm.Close();
+                        }
                         return;
                     }
                 }
