@@ -335,9 +335,8 @@ namespace Valmebex.WINSFormat
 					int	iDay	= System.Convert.ToInt32(words2[0]);
 					int iMonth	= System.Convert.ToInt32(words2[1]);
 					int iYear	= System.Convert.ToInt32(words2[2]);
-                    // Two-digit years are taken as 20xx, so "/24" becomes 2024. Any year below
-                    // 2000, including four-digit ones like 1999, becomes 3999.
-                    if (iYear < 2000)
+                    // Two-digit years are taken as 20xx, so "/24" becomes 2024.
+                    if (iYear < 100)
                         iYear += 2000;
 
                     m_dtReadingsStart = new DateTime(iYear, iMonth, iDay);

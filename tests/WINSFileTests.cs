@@ -42,14 +42,14 @@ namespace Valmebex.WINSFormat.Tests
         }
 
         [Theory]
-        [InlineData("'time',07/03/14,06:30:15,1,'hour',1", 3600, 6, 30, 15)]
-        [InlineData("\"TIME\",07/03/2014,06:30,2.0,'days',1", 172800, 6, 30, 0)]
-        [InlineData("'time',07/03/2014,06:30,30,'sec',1", 30, 6, 30, 0)]
-        public void ReadsTheTimeLineAndItsUnits(string strTimeLine, double dSeconds, int iHour, int iMinute, int iSecond)
+        [InlineData("'time',07/03/14,06:30:15,1,'hour',1", 3600, 2014, 15)]
+        [InlineData("\"TIME\",07/03/1999,06:30,2.0,'days',1", 172800, 1999, 0)]
+        [InlineData("'time',07/03/2014,06:30,30,'sec',1", 30, 2014, 0)]
+        public void ReadsTheTimeLineAndItsUnits(string strTimeLine, double dSeconds, int iYear, int iSecond)
         {
             WINSFile objWINSFile = Read("'text','Site: X'", "'ch',1,'Flow','l/s'", strTimeLine, "1.5");
             Assert.Equal(TimeSpan.FromSeconds(dSeconds), objWINSFile.DataInterval);
-            Assert.Equal(new DateTime(2014, 3, 7, iHour, iMinute, iSecond), objWINSFile.ReadingsStart);
+            Assert.Equal(new DateTime(iYear, 3, 7, 6, 30, iSecond), objWINSFile.ReadingsStart);
         }
 
         [Theory]
