@@ -56,13 +56,13 @@ namespace PrimeWorks.CommonData
         Current,
         Daily,
         Monthly,
-        Process = Current,
-        Average = Daily,
-        rtInstantaneous = 3,
+        rtInstantaneous,
         rtPower,
         rtMaximum,
         rtMinimum,
-        rtPartialTotal
+        rtPartialTotal,
+        Process = Current,
+        Average = Daily
     }
 
     /// <summary>
