@@ -29,7 +29,6 @@ namespace Valmebex.WINSFormat.Example
         {
             Database = objDatabase;
             // the handle lets plug-ins Invoke on the main form
-            m_objMainForm.CreateControl();
             IntPtr objHandle = m_objMainForm.Handle;
             ShowForm = delegate(Form objForm) { return objForm.ShowDialog(m_objMainForm); };
         }
