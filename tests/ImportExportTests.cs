@@ -37,18 +37,8 @@ namespace Valmebex.WINSFormat.Tests
         {
             Host objHost = new Host(new DataBase());
             string strBad = WriteFile("bad.prn", "'text','Site: East'", "'ch',1,'Flow','l/s'", "'time',07/03/2014,00:00,15,'min',3", "1.5");
-            TextWriter objOldError = Console.Error;
-            StringWriter objErrors = new StringWriter();
-            Console.SetError(objErrors);
-            try
-            {
-                Assert.Equal(1, Program.Import(objHost, new string[] { strBad, Sample("sample.prn") }));
-            }
-            finally
-            {
-                Console.SetError(objOldError);
-            }
-            Assert.Contains("bad.prn - Reading count mismatch", objErrors.ToString());
+            string strErrors = StandardError(delegate { Assert.Equal(1, Program.Import(objHost, new string[] { strBad, Sample("sample.prn") })); });
+            Assert.Contains("bad.prn - Reading count mismatch", strErrors);
             LoggingFunction objPressure = Filed(objHost, "North Reservoir", "Pressure");
             Assert.Equal(ReadingsTypeEnum.rtInstantaneous, objPressure.ReadingsType.ReadingsTypeEnum);
             Assert.Equal(DataUnitsEnum.Metres, objPressure.DataUnits.DataUnitsEnum);

@@ -56,18 +56,8 @@ namespace Valmebex.WINSFormat.Tests
                 objForm.Close();
                 return DialogResult.Cancel;
             };
-            TextWriter objOldError = Console.Error;
-            StringWriter objErrors = new StringWriter();
-            Console.SetError(objErrors);
-            try
-            {
-                Assert.Equal(0, Program.Export(objHost, new SLIFileExport(), Path.Combine(Folder, "out"), false, false, false));
-            }
-            finally
-            {
-                Console.SetError(objOldError);
-            }
-            Assert.Equal("Error - B: A site has no site ID. Enter a site ID for every site, then export again.", objErrors.ToString().Trim());
+            string strErrors = StandardError(delegate { Assert.Equal(0, Program.Export(objHost, new SLIFileExport(), Path.Combine(Folder, "out"), false, false, false)); });
+            Assert.Equal("Error - B: A site has no site ID. Enter a site ID for every site, then export again.", strErrors.Trim());
             Assert.Equal("B", strSelected);
             Assert.Empty(Directory.GetFiles(Path.Combine(Folder, "out")));
         }

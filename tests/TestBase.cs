@@ -126,6 +126,25 @@ namespace Valmebex.WINSFormat.Tests
             objTimer.Start();
         }
 
+        /// <summary>
+        /// What objAction writes to standard error, where the host's message box writes.
+        /// </summary>
+        protected static string StandardError(Action objAction)
+        {
+            TextWriter objOldError = Console.Error;
+            StringWriter objErrors = new StringWriter();
+            Console.SetError(objErrors);
+            try
+            {
+                objAction();
+            }
+            finally
+            {
+                Console.SetError(objOldError);
+            }
+            return objErrors.ToString();
+        }
+
         protected static T Find<T>(Form objForm, string strName) where T : Control
         {
             return (T)objForm.Controls.Find(strName, true)[0];
