@@ -197,9 +197,9 @@ namespace Valmebex.WINSFormat
                 }
 
                 // Calibration pairs alternate as description:value, so odd indices hold values and
-                // index i-1 holds the description. The loop bound uses <= Length, so the last step
-                // can index past the array when the count is even.
-                for (i = 1; i <= words.Length; i += 2)
+                // index i-1 holds the description. With an odd count the last description has no
+                // value and is skipped.
+                for (i = 1; i < words.Length; i += 2)
                 {
                     // Remove the trailing '
                     if (words[i].Length > 0 && words[i][words[i].Length-1] == '\'')
@@ -430,7 +430,7 @@ namespace Valmebex.WINSFormat
                 string[]	strReSplit = new string[iCount];
                 for (i = 0; i < strReSplit.Length; i++)
                 {
-                    if (strArrDataValues[i] == "")
+                    while (strArrDataValues[i + iMove] == "")
                     {
                         iMove++;
                     }
@@ -467,28 +467,28 @@ namespace Valmebex.WINSFormat
 				// Header values are matched to channels by position (index i), not by channel
 				// number. Totals apply only to flow channels, and min/max only to pressure
 				// channels.
-				if (objChannel.Type == LoggingFunctionEnum.Flow && i < arFlowTotals.Count)
+				if (objChannel.Type == LoggingFunctionEnum.Flow && i < arFlowTotals.Count && arFlowTotals[i] != null)
 				{
 					objChannel.Flags |= ChannelDataFlags.Total;
 					objChannel.Total = ((ValueInfo)arFlowTotals[i]).Value;
 					objChannel.TotalUnits = DataUnitsType.Parse(((ValueInfo)arFlowTotals[i]).Description);
 				}
 				
-				if (objChannel.Type == LoggingFunctionEnum.Pressure && i < arMinPressures.Count)
+				if (objChannel.Type == LoggingFunctionEnum.Pressure && i < arMinPressures.Count && arMinPressures[i] != null)
 				{
 					objChannel.Flags |= ChannelDataFlags.Minimum;
 					objChannel.Min = ((ValueInfo)arMinPressures[i]).Value;
 					objChannel.MinUnits = DataUnitsType.Parse(((ValueInfo)arMinPressures[i]).Description);
 				}
 
-				if (objChannel.Type == LoggingFunctionEnum.Pressure && i < arMaxPressures.Count)
+				if (objChannel.Type == LoggingFunctionEnum.Pressure && i < arMaxPressures.Count && arMaxPressures[i] != null)
 				{
 					objChannel.Flags |= ChannelDataFlags.Maximum;
 					objChannel.Max = ((ValueInfo)arMaxPressures[i]).Value;
 					objChannel.MaxUnits = DataUnitsType.Parse(((ValueInfo)arMaxPressures[i]).Description);
 				}
 											
-				if (i < arCalibrations.Count)
+				if (i < arCalibrations.Count && arCalibrations[i] != null)
 				{
 					objChannel.Flags |= ChannelDataFlags.Calibration;
 					objChannel.Calibration = ((ValueInfo)arCalibrations[i]).Value;
@@ -516,8 +516,7 @@ namespace Valmebex.WINSFormat
                 m_blnMultipleWins = true;
             }
             // Pads with nulls so that the next Add lands at index n-1. AddHeaderItemsToChannels
-            // casts each entry by index without a null check, so a skipped slot that lines up with
-            // a channel of the matching type would throw.
+            // skips the null entries, so a skipped slot gives its channel no value.
             while (arFlowTotals.Count < iExtenstionNo - 1)
             {
                 arFlowTotals.Add(null);
@@ -563,7 +562,7 @@ namespace Valmebex.WINSFormat
             // get the number
             for (i = 0; i < strValue.Length - 1; i++)
             {
-                if (Char.IsDigit(strValue[i]))
+                if (Char.IsDigit(strValue[i]) || strValue[i] == '-')
                     break;
             }
 
@@ -577,7 +576,7 @@ namespace Valmebex.WINSFormat
             }
 
             // get the desc            
-            dValue = Convert.ToDouble(strValue.Substring(i, iNumberDigits));
+            dValue = Convert.ToDouble(strValue.Substring(i, iNumberDigits - i));
             // Skips the single separator character after the number before the description starts.
             iNumberDigits++;
 
@@ -798,6 +797,8 @@ namespace Valmebex.WINSFormat
 
 				iLineNum			= 0;
 				Flags				= WINSFileDataFlags.None;
+				Channels.Clear();
+				OtherItems.Clear();
 
 				int					iNumDataReadings= 0;
 

@@ -32,6 +32,8 @@ namespace Valmebex.WINSFormat.Tests
 
             WINSFile objRead = new WINSFile(null);
             Assert.True(objRead.ReadFile(Path.Combine(Folder, "out.prn")));
+            // a second read replaces the first one's channels
+            Assert.True(objRead.ReadFile(Path.Combine(Folder, "out.prn")));
             Assert.Equal("Site A", objRead.SiteName);
             Assert.Equal(START, objRead.ReadingsStart);
             Assert.Equal(TimeSpan.FromMinutes(15), objRead.DataInterval);
@@ -77,7 +79,7 @@ namespace Valmebex.WINSFormat.Tests
             WINSFile objWINSFile = Read("'text','Title:Logger download'", "'text','Site: North'", "'text','Site No.: 12345'",
                 "'text','Calibration1: Gain: 1.25'", "'text','Flow total1: 1234 cubic metres'", "'text','Minimum pressure2: 41.5 m'",
                 "'text','Maximum pressure2: 48.25 bar'",
-                "'ch',1,'Flow','l/s'", "'ch',2,'Pressure2','m'", "'time',07/03/2014,00:00,15,'min',2", "1.5  45.2", "1.6 45.1");
+                "'ch',1,'Flow','l/s'", "'ch',2,'Pressure2','m'", "'time',07/03/2014,00:00,15,'min',3", "1.5  45.2", "1.6 45.1", "1.7   45.0");
             Assert.Equal("Logger download", objWINSFile.Title);
             Assert.Equal("North", objWINSFile.SiteName);
             Assert.Equal("12345", objWINSFile.SiteID);
@@ -92,7 +94,13 @@ namespace Valmebex.WINSFormat.Tests
             Assert.Equal(ChannelDataFlags.Minimum | ChannelDataFlags.Maximum, objPressure.Flags);
             Assert.Equal(41.5, objPressure.Min);
             Assert.Equal(DataUnitsEnum.Bar, objPressure.MaxUnits.DataUnitsEnum);
-            Assert.Equal(new object[] { 45.2, 45.1 }, objPressure.DataReadings.ToArray());
+            Assert.Equal(new object[] { 45.2, 45.1, 45.0 }, objPressure.DataReadings.ToArray());
+
+            // a negative value, and a calibration line with an odd number of parts
+            objPressure = (ChannelData)Read("'text','Site: X'", "'text','Calibration1: Gain: 1.25: Offset'", "'text','Minimum pressure: -1.5 m'",
+                "'ch',1,'Pressure','m'", "'time',07/03/2014,00:00,15,'min',1", "45.2").Channels[0];
+            Assert.Equal(-1.5, objPressure.Min);
+            Assert.Equal(1.25, objPressure.Calibration);
         }
 
         [Fact]
