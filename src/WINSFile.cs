@@ -975,7 +975,7 @@ namespace Valmebex.WINSFormat
                         }
                         else
                         {
-                            objStreamWriter.WriteLine("'text','Minimum pressure: '" + objChannel.Min + objChannel.MinUnits + "'");
+                            objStreamWriter.WriteLine("'text','Minimum pressure: " + objChannel.Min + " " + objChannel.MinUnits + "'");
                         }
                     }
 
@@ -992,7 +992,7 @@ namespace Valmebex.WINSFormat
                         }
                         else
                         {
-                            objStreamWriter.WriteLine("'text','Maximum pressure: '" + objChannel.Max + objChannel.MaxUnits + "'");
+                            objStreamWriter.WriteLine("'text','Maximum pressure: " + objChannel.Max + " " + objChannel.MaxUnits + "'");
                         }
                     }
 
@@ -1009,7 +1009,7 @@ namespace Valmebex.WINSFormat
                         }
                         else
                         {
-                            objStreamWriter.WriteLine("'text','Flow total: '" + objChannel.Total + objChannel.TotalUnits + "'");
+                            objStreamWriter.WriteLine("'text','Flow total: " + objChannel.Total + " " + objChannel.TotalUnits + "'");
                         }
                     }
 

@@ -116,10 +116,10 @@ namespace Valmebex.WINSFormat.Tests
             Assert.Equal(new string[] { "'text','Site: Site A'", "'text','minimum pressure: 41.500000 metres'", "'ch',1,'pressure','m'",
                 "'time',07/03/2014,00:15,15.0,'min',2", "45.200000", "46.000000" }, Lines("xilog.prn"));
 
-            objWINSFile.Flags = WINSFileDataFlags.Site | WINSFileDataFlags.ChannelDesc | WINSFileDataFlags.TimeInfo;
+            objWINSFile.Flags = WINSFileDataFlags.Site | WINSFileDataFlags.ChannelDesc | WINSFileDataFlags.TimeInfo | WINSFileDataFlags.MinimumPressure;
             Thread.CurrentThread.CurrentCulture = new CultureInfo("en-GB");
             Assert.True(objWINSFile.WriteFile(Path.Combine(Folder, "infoworks.prn"), "", true, true));
-            Assert.Equal("'time',07/03/14,00:15,15.0,'min',2", Lines("infoworks.prn")[2]);
+            Assert.Equal("'time',07/03/14,00:15,15.0,'min',2", Lines("infoworks.prn")[3]);
 
             foreach (string strFile in new string[] { "xilog.prn", "infoworks.prn" })
             {
@@ -127,6 +127,7 @@ namespace Valmebex.WINSFormat.Tests
                 Assert.True(objRead.ReadFile(Path.Combine(Folder, strFile)));
                 Assert.Equal(START, objRead.ReadingsStart);
                 Assert.Equal(2, ((ChannelData)objRead.Channels[0]).DataReadings.Count);
+                Assert.Equal(41.5, ((ChannelData)objRead.Channels[0]).Min);
             }
         }
 
