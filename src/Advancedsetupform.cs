@@ -563,7 +563,7 @@ namespace Valmebex.WINSFormat
             
             strbld.Append(strExtension);
 
-            return strbld.ToString();
+            return WINSFile.ValidFileName(strbld.ToString());
         }
 
         private void UpdateExampleFilename(object sender, EventArgs e)

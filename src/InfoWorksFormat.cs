@@ -205,15 +205,15 @@ namespace Valmebex.WINSFormat
             string ext = ((IPlugInFileFormat)this).FileExtensions[0];
             if (m_bDateStamp)
             {
-                // Site and description go straight into the file name, so channels sharing both
-                // map to the same file.
+                // Site and description go into the file name, with '_' for characters a file name
+                // can't hold, so channels sharing both map to the same file.
                 path = Path.Combine(((IPlugInFileFormat) this).OutputPath,
-                    lf.SiteName + " - " + lf.FullDescription + date + ext);
+                    WINSFile.ValidFileName(lf.SiteName + " - " + lf.FullDescription + date + ext));
             }
             else
             {
                 path = Path.Combine(((IPlugInFileFormat)this).OutputPath,
-                    lf.SiteName + " - " + lf.FullDescription + ext);
+                    WINSFile.ValidFileName(lf.SiteName + " - " + lf.FullDescription + ext));
             }
             // Only a true return from WriteFile counts; a failed write is skipped silently and the
             // export carries on.

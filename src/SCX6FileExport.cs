@@ -459,10 +459,9 @@ namespace Valmebex.WINSFormat
                     objWinsFile.ReadingsStart.Day);
 
                 // The name is built from the site name, the channel description and the start
-                // date, with a .prn extension. Any characters these strings hold go into the file
-                // name as they are.
-                string strFilename = Path.Combine(((IPlugInFileFormat)this).OutputPath, objLoggingFunction.SiteName +
-                    " - " + objLoggingFunction.FullDescription + strDateTimeStamp + ".prn");
+                // date, with a .prn extension. Characters a file name can't hold become '_'.
+                string strFilename = Path.Combine(((IPlugInFileFormat)this).OutputPath, WINSFile.ValidFileName(objLoggingFunction.SiteName +
+                    " - " + objLoggingFunction.FullDescription + strDateTimeStamp + ".prn"));
 
                 // Only files that WriteFile reports as written are counted.
                 if (objWinsFile.WriteFile(strFilename, ""))

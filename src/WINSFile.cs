@@ -618,6 +618,15 @@ namespace Valmebex.WINSFormat
 		
 		#region public methods
 
+        /// <summary>
+        /// Swaps each character that a file name can't hold, such as a path separator, for '_',
+        /// so that a site name or channel description keeps the file in its folder.
+        /// </summary>
+        public static string ValidFileName(string strName)
+        {
+            return string.Join("_", strName.Split(Path.GetInvalidFileNameChars()));
+        }
+
 		public WINSFile(Encoding textEncoding)
 		{
 			if (textEncoding == null)

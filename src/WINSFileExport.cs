@@ -182,7 +182,7 @@ namespace Valmebex.WINSFormat
                 // Extension and optional stamp are appended to this base, e.g. "Site A - Pressure"
                 // becomes "Site A - Pressure 20210403000000.prn".
                 string path = Path.Combine(((IPlugInFileFormat)this).OutputPath,
-                    String.Format("{0} - {1}", lf.SiteName, lf.FullDescription));
+                    WINSFile.ValidFileName(String.Format("{0} - {1}", lf.SiteName, lf.FullDescription)));
                 string ext = ((IPlugInFileFormat)this).FileExtensions[0];
                 if (m_bDateStamp)
                 {

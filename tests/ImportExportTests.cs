@@ -92,6 +92,18 @@ namespace Valmebex.WINSFormat.Tests
         }
 
         [Fact]
+        public void KeepsEachFileInTheOutputFolderWhenASiteNameHoldsASlash()
+        {
+            string strDatabase = WriteFile("slash.xml", File.ReadAllText(Sample("sample-database.xml")).Replace("North Reservoir", "North/East"));
+            foreach (IPlugInFileFormat objFormat in new IPlugInFileFormat[] { new WINSFileExport(), new InfoWorksFormat(), new CustomWINSFileExport(), new SCX6FileExport() })
+            {
+                string strFolder = Path.Combine(Folder, objFormat.FormatID);
+                Program.Export(new Host(DataBase.Load(strDatabase)), objFormat, strFolder, false, false, false);
+                Assert.NotEmpty(Directory.GetFiles(strFolder, "North_East *"));
+            }
+        }
+
+        [Fact]
         public void ExportsNewDataAndOnlyCurrentDailyAndMonthlyReadings()
         {
             Host objHost = HostOf("<object type=\"Site\" name=\"S\"><object type=\"LoggerChannel\" name=\"Flow\">"
