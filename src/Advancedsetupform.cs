@@ -108,7 +108,7 @@ namespace Valmebex.WINSFormat
 
             // The number of days applies only to automatic export. Otherwise the field stays
             // disabled and the stored value is not loaded, so the spinner keeps its designer
-            // default of 14.
+            // default of 14 and OK leaves the stored value as it is.
             spnNoOfDays.Enabled = lblNoOfDays.Enabled = a_bAutoExport;
             if (spnNoOfDays.Enabled)
                 spnNoOfDays.Value = m_objCustomWINSSettings.NumberOfDays;
@@ -455,8 +455,10 @@ namespace Valmebex.WINSFormat
         {
             if (this.DialogResult == DialogResult.OK)
             {
-                // cboDate is a drop-down list, so this is null when nothing is selected.
-                m_objCustomWINSSettings.DateFormat = cboDate.SelectedItem as string;
+                // cboDate is a drop-down list, so nothing is selected when the stored format is
+                // not in the list; that format is then kept.
+                if (cboDate.SelectedItem != null)
+                    m_objCustomWINSSettings.DateFormat = cboDate.SelectedItem as string;
                 m_objCustomWINSSettings.DefaultExtension = cboExtension.Text;
                 // Cleared first so that unchecked boxes drop their flags.
                 m_objCustomWINSSettings.FormatFlags = 0;
@@ -470,7 +472,8 @@ namespace Valmebex.WINSFormat
                     m_objCustomWINSSettings.FormatFlags |= CustomWINSSettings.FileFormatFlags.Date;
                 m_objCustomWINSSettings.FileNameSeparator = cbpSeparator.Text.Replace(resourceManager.GetString("sr[Space]"), " ");
                 m_objCustomWINSSettings.NoDataValue = cboNoData.Text;
-                m_objCustomWINSSettings.NumberOfDays = (int)spnNoOfDays.Value;
+                if (spnNoOfDays.Enabled)
+                    m_objCustomWINSSettings.NumberOfDays = (int)spnNoOfDays.Value;
                 m_objCustomWINSSettings.SiteIDLength = (int)spnNumCharacters.Value;
                 m_objCustomWINSSettings.AlterChannel = chkAlterChannel.Checked;
             }
@@ -568,8 +571,9 @@ namespace Valmebex.WINSFormat
 
         private void UpdateExampleFilename(object sender, EventArgs e)
         {
-            // The space word is matched ignoring case, because both strings are upper-cased.
-            string strSeparator = cbpSeparator.Text.ToUpper().Replace(resourceManager.GetString("sr[Space]").ToUpper(), " ");
+            // The space word is swapped back as OK saves it, so the example shows the separator
+            // that is saved.
+            string strSeparator = cbpSeparator.Text.Replace(resourceManager.GetString("sr[Space]"), " ");
             CustomWINSSettings.FileFormatFlags flags = (CustomWINSSettings.FileFormatFlags)0;
             if (chkSiteName.Checked)
                 flags |= CustomWINSSettings.FileFormatFlags.SiteName;
@@ -611,7 +615,12 @@ namespace Valmebex.WINSFormat
             }
 
             if (!cboExtension.Text.StartsWith("."))
+            {
                 cboExtension.Text = '.' + cboExtension.Text;
+                // The dot goes in before the caret, which moves on by one.
+                if (selstart >= 0)
+                    selstart++;
+            }
 
             if (selstart >= 0)
                 cboExtension.SelectionStart = selstart;

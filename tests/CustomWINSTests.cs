@@ -127,6 +127,13 @@ namespace Valmebex.WINSFormat.Tests
             Program.Export(SampleHost(), objFormat, Folder, true, false, false);
             Assert.Equal(ALL, objFormat.CustomWINSSettings.FormatFlags);
             Assert.Contains("fileFormatFlags=\"SiteName, SiteID, Channel, Date\"", File.ReadAllText("HostConfig.xml"));
+
+            // OK keeps a stored date format that the list lacks, and the days outside a timed export
+            WriteSettings("fileFormatFlags=\"Date\" dateFormat=\"week10\" numberOfDays=\"3\"");
+            WhenShown<AdvancedSetupForm>(delegate(AdvancedSetupForm objForm) { Find<Button>(objForm, "btnClose").PerformClick(); });
+            Assert.Equal(1, Program.Export(SampleHost(), new CustomWINSFileExport(), Folder, true, false, false));
+            Assert.True(File.Exists(Path.Combine(Folder, "week10.prn")));
+            Assert.Contains("numberOfDays=\"3\"", File.ReadAllText("HostConfig.xml"));
         }
     }
 }
