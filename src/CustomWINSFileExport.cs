@@ -194,9 +194,10 @@ namespace Valmebex.WINSFormat
 
         DialogResult IPlugInFileFormat.ShowAdvancedExportOptions(IWin32Window objOwner, bool bAutoExport)
         {
-            AdvancedSetupForm objSetupForm = new AdvancedSetupForm(this, ref m_objCustomWINSSettings, bAutoExport);
-
-            return objSetupForm.ShowDialog(objOwner); 
+            using (AdvancedSetupForm objSetupForm = new AdvancedSetupForm(this, ref m_objCustomWINSSettings, bAutoExport))
+            {
+                return objSetupForm.ShowDialog(objOwner);
+            }
         }
 
         int IPlugInFileFormat.ExportObject(PWObject objPWObject, IPlugBI objExportPlugIn)

@@ -272,9 +272,10 @@ namespace Valmebex.WINSFormat
         {
             // The settings are passed by reference so the dialog can change the flow units used by
             // later exports.
-            SCX6AdvancedSetupForm objAdvancedSetupForm = new SCX6AdvancedSetupForm(this, ref m_objSCX6Settings);
-
-            return objAdvancedSetupForm.ShowDialog(objOwner);
+            using (SCX6AdvancedSetupForm objAdvancedSetupForm = new SCX6AdvancedSetupForm(this, ref m_objSCX6Settings))
+            {
+                return objAdvancedSetupForm.ShowDialog(objOwner);
+            }
         }
 
         /// <summary>
