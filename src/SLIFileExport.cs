@@ -391,11 +391,11 @@ namespace Valmebex.WINSFormat
                     if (strSiteID.Length == 0)
                     {
                         // ConfigData incomplete, open the edit site IDs form to finish off.
-                        IPlugInForm objDataServerHostForm = m_objHost.GetPlugInForm(this, Convert.ToInt16(FormID.EditSiteIDs));
+                        IPlugInForm objEditSiteIDsForm = m_objHost.GetPlugInForm(this, Convert.ToInt16(FormID.EditSiteIDs));
                         // Only when the edit form is not already open is the user told and the
                         // form opened; the open goes through MainForm.Invoke because this check
                         // may run off the UI thread.
-                        if (objDataServerHostForm == null)
+                        if (objEditSiteIDsForm == null)
                         {
                             //show error message so user knows what is going on
                             ModelessMessageBox.Show(resourceManager.GetString("srSiteIDMissing"), resourceManager.GetString("srError") + " - " + objLoggerConfig.SiteName, MessageBoxButtons.OK, MessageBoxIcon.Error);
@@ -410,8 +410,7 @@ namespace Valmebex.WINSFormat
 
         public void ShowEditSiteIDs(PWObject a_objPWObject)
         {
-            // Form ID 0 is FormID.EditSiteIDs.
-            m_objHost.CreatePlugInForm(this, 0, a_objPWObject, PlugInFormFlags.None);
+            m_objHost.CreatePlugInForm(this, Convert.ToInt16(FormID.EditSiteIDs), a_objPWObject, PlugInFormFlags.None);
         }
 
         private PWObject ExportObject(PWObject a_objPWObject, object a_objExportInfo)
