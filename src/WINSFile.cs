@@ -500,26 +500,26 @@ namespace Valmebex.WINSFormat
 			}
         }
 
-        private void GrowArray(ref ArrayList arFlowTotals, ref string strValue, string strPreFix)
+        private void GrowArray(ref ArrayList arValues, ref string strValue, string strPreFix)
         {
-            int	iExtenstionNo = 1;
+            int	iExtensionNo = 1;
 
             // A digit straight after the prefix picks the channel slot, for example "FLOW TOTAL2"
             // means channel 2. Only one digit is read, so slots run from 1 to 9.
             if (strValue.Length > strPreFix.Length && char.IsDigit(strValue[strPreFix.Length]))
             {
-                iExtenstionNo = Convert.ToInt32(Convert.ToString(strValue[strPreFix.Length]));
+                iExtensionNo = Convert.ToInt32(Convert.ToString(strValue[strPreFix.Length]));
             }
 
-            if (iExtenstionNo > 1)
+            if (iExtensionNo > 1)
             {
                 m_blnMultipleWins = true;
             }
             // Pads with nulls so that the next Add lands at index n-1. AddHeaderItemsToChannels
             // skips the null entries, so a skipped slot gives its channel no value.
-            while (arFlowTotals.Count < iExtenstionNo - 1)
+            while (arValues.Count < iExtensionNo - 1)
             {
-                arFlowTotals.Add(null);
+                arValues.Add(null);
             }
 
             // remove value prefix
@@ -1046,15 +1046,15 @@ namespace Valmebex.WINSFormat
                             {
                                 strTime = m_dtReadingsStart.ToString("HH:mm:ss", objLanguageConversion.DateTimeFormat);
                             }
-                            double dMostApprouringTimeUnits = LoggingFunction.GetMostAppropriateTimeUnits(this.DataInterval);
-                            string strMostApprouringTimeUnitsDescription = LoggingFunction.GetMostAppropriateTimeUnitsDesc(this.DataInterval, true);
+                            double dMostAppropriateTimeUnits = LoggingFunction.GetMostAppropriateTimeUnits(this.DataInterval);
+                            string strMostAppropriateTimeUnitsDescription = LoggingFunction.GetMostAppropriateTimeUnitsDesc(this.DataInterval, true);
                             // Keeps the first 10 characters of the invariant-format date, which is
                             // the date part without the time.
                             string strProperDate = m_dtReadingsStart.Date.ToString(objLanguageConversion.DateTimeFormat).Substring(0,10);
-                            string strMostApprouringTimeUnitsString = dMostApprouringTimeUnits.ToString("F1", objLanguageConversion.NumberFormat); 
+                            string strMostAppropriateTimeUnitsString = dMostAppropriateTimeUnits.ToString("F1", objLanguageConversion.NumberFormat); 
                             string strProperReadingCount = objChannel.DataReadings.Count.ToString();
 
-                            strWrite = "'time'," + strProperDate + "," + strTime + "," + strMostApprouringTimeUnitsString + ",'" + strMostApprouringTimeUnitsDescription + "'," + strProperReadingCount;
+                            strWrite = "'time'," + strProperDate + "," + strTime + "," + strMostAppropriateTimeUnitsString + ",'" + strMostAppropriateTimeUnitsDescription + "'," + strProperReadingCount;
                             objStreamWriter.WriteLine(strWrite);
                         }
                         else if (a_blnInfoWorks)
@@ -1067,7 +1067,7 @@ namespace Valmebex.WINSFormat
                                         + "," 
                                         + m_dtReadingsStart.ToShortTimeString() 
                                         + "," 
-                                        + string.Format("{0,1:" + "F1" + "}",(LoggingFunction.GetMostAppropriateTimeUnits(this.DataInterval))) 
+                                        + string.Format("{0,1:F1}",(LoggingFunction.GetMostAppropriateTimeUnits(this.DataInterval))) 
                                         + ",'" 
                                         + LoggingFunction.GetMostAppropriateTimeUnitsDesc(this.DataInterval, blnAbbreviated) 
                                         + "'," 
@@ -1081,7 +1081,7 @@ namespace Valmebex.WINSFormat
                                         + "," 
                                         + m_dtReadingsStart.ToShortTimeString() 
                                         + "," 
-                                        + string.Format("{0,1:" + "F1" + "}",(LoggingFunction.GetMostAppropriateTimeUnits(this.DataInterval))) 
+                                        + string.Format("{0,1:F1}",(LoggingFunction.GetMostAppropriateTimeUnits(this.DataInterval))) 
                                         + ",'" 
                                         + LoggingFunction.GetMostAppropriateTimeUnitsDesc(this.DataInterval, blnAbbreviated) 
                                         + "'," 
