@@ -574,7 +574,7 @@ namespace Valmebex.WINSFormat
             // The space word is swapped back as OK saves it, so the example shows the separator
             // that is saved.
             string strSeparator = cbpSeparator.Text.Replace(resourceManager.GetString("sr[Space]"), " ");
-            CustomWINSSettings.FileFormatFlags flags = (CustomWINSSettings.FileFormatFlags)0;
+            CustomWINSSettings.FileFormatFlags flags = 0;
             if (chkSiteName.Checked)
                 flags |= CustomWINSSettings.FileFormatFlags.SiteName;
             if (chkSiteID.Checked)
@@ -585,7 +585,6 @@ namespace Valmebex.WINSFormat
                 flags |= CustomWINSSettings.FileFormatFlags.Date;
 
             LoggingFunction func = new LoggingFunction();
-            resourceManager.GetString("srSiteName");
             func.SiteName = resourceManager.GetString("srSiteName");
             func.Name = "D1a";
 
