@@ -9,7 +9,6 @@ using PrimeWorks.CommonData;
 using PrimeWorks.PlugIn;
 using PrimeWorks.DataBaseLibrary;
 using Valmebex.Utilities;
-using Valmebex.WINSFormat;
 using Valmebex.SLI;
 using System.Globalization;
 using System.Threading;
@@ -309,8 +308,7 @@ namespace Valmebex.WINSFormat
                 objWINSFile.Flags = WINSFileDataFlags.Title | WINSFileDataFlags.Site | WINSFileDataFlags.ChannelDesc | WINSFileDataFlags.TimeInfo;
                 // The extension is stored with or without a leading dot, so a dot is added here
                 // and written back into the settings; later calls then find it already present.
-                bool blnStartsWithDot = m_objCustomWINSSettings.DefaultExtension.StartsWith(".");
-                if (blnStartsWithDot == false)
+                if (!m_objCustomWINSSettings.DefaultExtension.StartsWith("."))
                     m_objCustomWINSSettings.DefaultExtension = "." + m_objCustomWINSSettings.DefaultExtension;
 
 				string strFilename = Path.Combine(((IPlugInFileFormat)this).OutputPath,
@@ -329,9 +327,9 @@ namespace Valmebex.WINSFormat
 
 			if (OnGetSiteID != null)
 			{
-				string strSeiteID = "";
-				OnGetSiteID(ref strSeiteID, lf);
-				return strSeiteID;
+				string strSiteID = "";
+				OnGetSiteID(ref strSiteID, lf);
+				return strSiteID;
 			}
 
             return "";
@@ -342,8 +340,7 @@ namespace Valmebex.WINSFormat
         /// </summary>
         private DateTime CheckAutoExportDates(DateTime a_dtOriginalTime)
         {
-            DateTime dtNewStartTime = a_dtOriginalTime.AddDays(-m_objCustomWINSSettings.NumberOfDays);
-            return dtNewStartTime;
+            return a_dtOriginalTime.AddDays(-m_objCustomWINSSettings.NumberOfDays);
         }
 
 
