@@ -12,7 +12,7 @@ using Xunit;
 namespace Valmebex.WINSFormat.Tests
 {
     /// <summary>
-    /// Jobs 4 and 5: the Custom WINS export and its options dialog.
+    /// The Custom WINS export and its options dialog.
     /// </summary>
     public class CustomWINSTests : TestBase
     {

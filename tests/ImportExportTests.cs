@@ -10,7 +10,7 @@ using Xunit;
 namespace Valmebex.WINSFormat.Tests
 {
     /// <summary>
-    /// Jobs 1 to 3: WINS import, WINS export and InfoWorks export.
+    /// WINS import, WINS export and InfoWorks export.
     /// </summary>
     public class ImportExportTests : TestBase
     {

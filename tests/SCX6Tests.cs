@@ -7,7 +7,7 @@ using Xunit;
 namespace Valmebex.WINSFormat.Tests
 {
     /// <summary>
-    /// Jobs 6 and 7: the SCX6 export and its options dialog.
+    /// The SCX6 export and its options dialog.
     /// </summary>
     public class SCX6Tests : TestBase
     {

@@ -12,7 +12,7 @@ using Xunit;
 namespace Valmebex.WINSFormat.Tests
 {
     /// <summary>
-    /// Jobs 8 and 9: the SLI export and the site ID editor.
+    /// The SLI export and the site ID editor.
     /// </summary>
     public class SLITests : TestBase
     {

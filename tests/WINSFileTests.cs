@@ -9,7 +9,7 @@ using Xunit;
 namespace Valmebex.WINSFormat.Tests
 {
     /// <summary>
-    /// Job 10: WINSFile as a library.
+    /// WINSFile as a library.
     /// </summary>
     public class WINSFileTests : TestBase
     {
