@@ -3,7 +3,7 @@ using PrimeWorks.CommonData;
 namespace Valmebex.WINSFormat
 {
     /// <summary>
-    /// SCX6 format format settings.
+    /// SCX6 format settings.
     /// </summary>
     public class SCX6Settings
     {
