@@ -191,9 +191,9 @@ namespace Valmebex.WINSFormat
                 if (m_blnMultipleWins)
                 {
                     // In multi-WINS files the value and the following description share one colon
-                    // segment. SortMultiArray splits them, so the pairing of description and value
+                    // segment. SplitMultiArray splits them, so the pairing of description and value
                     // still works at odd and even indices.
-                    SortMultiArray(ref words);
+                    SplitMultiArray(ref words);
                 }
 
                 // Calibration pairs alternate as description:value, so odd indices hold values and
@@ -595,7 +595,7 @@ namespace Valmebex.WINSFormat
                 
         }
 
-        private void SortMultiArray(ref string[] strSplit)
+        private void SplitMultiArray(ref string[] strSplit)
         {
             // The array grows by one: [label, value, description, next label]. Only the first pair
             // is split, and anything after index 2 in the input is dropped.

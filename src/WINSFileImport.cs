@@ -215,7 +215,7 @@ namespace Valmebex.WINSFormat
 							objLoggingFunction.Name = objChannelData.Name;
 							objLoggingFunction.Type = (LoggingFunctionType)objChannelData.Type;
 							objLoggingFunction.DataUnits = (DataUnitsType)objChannelData.Units;
-							objLoggingFunction.ReadingsType = (ReadingsType)SetReadingType(objLoggingFunction.DataUnits.DataUnitsEnum);
+							objLoggingFunction.ReadingsType = (ReadingsType)GetReadingsType(objLoggingFunction.DataUnits.DataUnitsEnum);
 							objLoggingFunction.DataInterval = objWINSFile.DataInterval;
 							objLoggingFunction.AddLoggedDataBlock(
 								objWINSFile.ReadingsStart, 
@@ -377,7 +377,7 @@ namespace Valmebex.WINSFormat
 		/// Only the energy units MCal and MJoules map to power readings; every other unit,
 		/// including unlisted ones, stays instantaneous.
 		/// </summary>
-		private ReadingsTypeEnum SetReadingType(DataUnitsEnum a_enDataUnitsEnum)
+		private ReadingsTypeEnum GetReadingsType(DataUnitsEnum a_enDataUnitsEnum)
 		{
 			// special handling of power is required
 			ReadingsTypeEnum enReadingsTypeEnum = ReadingsTypeEnum.rtInstantaneous;
